@@ -9,6 +9,7 @@ using Codeplex.Data;
 using System.Text;
 using System.Web.Script.Serialization;
 using System.Threading.Tasks;
+using Properties = DraviZa_for_Video.Properties;
 
 namespace CalleVex
 {
@@ -20,7 +21,7 @@ namespace CalleVex
         /// </summary>
         public enum PauseType { Manual = 1, Auto = 2, Lunch = 3 };
 
-        private const string apiurl = "https://app.voicelog.example/";
+        private static string apiurl { get { return Properties.Settings.Default.apiurl; } }
         private static string _apikey;
         private static string _username;
         private static int _userId;

@@ -17,6 +17,7 @@ namespace DraviZa_for_Video
 
         public static void Log(string message)
         {
+            Console.WriteLine(message);
         }
     }
 }

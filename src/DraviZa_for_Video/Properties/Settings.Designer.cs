@@ -60,5 +60,14 @@ namespace DraviZa_for_Video.Properties {
                 this["alertMinutes"] = value;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://app.voicelog.example/")]
+        public string apiurl {
+            get {
+                return ((string)(this["apiurl"]));
+            }
+        }
     }
 }
