@@ -285,6 +285,8 @@ namespace CalleVex
             try
             {
                 HttpWebResponse webresponse = (HttpWebResponse)webrequest.GetResponse();
+                // Closing the unread response frees its connection for the next call.
+                webresponse.Close();
             }
             catch (System.Exception)
             {
@@ -320,6 +322,8 @@ namespace CalleVex
             try
             {
                 HttpWebResponse webresponse = (HttpWebResponse)webrequest.GetResponse();
+                // Closing the unread response frees its connection for the next call.
+                webresponse.Close();
             }
 
             catch (System.Exception)
