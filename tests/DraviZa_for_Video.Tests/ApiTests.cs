@@ -41,6 +41,7 @@ namespace DraviZa_for_Video.Tests
             API.Load();
             Assert.Equal("", new API().apikey);
             Assert.False(API.check());
+            Assert.False(API.recordStart(0, 0));
         }
 
         [Fact]
