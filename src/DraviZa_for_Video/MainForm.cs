@@ -1,5 +1,7 @@
 using CalleVex;
+using NAudio.CoreAudioApi;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
@@ -33,7 +35,7 @@ namespace DraviZa_for_Video
             meterTimer.Start();
         }
 
-        private static void ShowDevices(ComboBox comboBox, System.Collections.Generic.List<NAudio.CoreAudioApi.MMDevice> devices, string defaultID)
+        private static void ShowDevices(ComboBox comboBox, List<MMDevice> devices, string defaultID)
         {
             comboBox.DisplayMember = "FriendlyName";
             comboBox.DataSource = devices;
@@ -69,12 +71,12 @@ namespace DraviZa_for_Video
 
         private void micComboBox_SelectionChangeCommitted(object sender, EventArgs e)
         {
-            NAudioHandler.ChangeCaptureDevice((NAudio.CoreAudioApi.MMDevice)micComboBox.SelectedItem);
+            NAudioHandler.ChangeCaptureDevice((MMDevice)micComboBox.SelectedItem);
         }
 
         private void outputComboBox_SelectionChangeCommitted(object sender, EventArgs e)
         {
-            NAudioHandler.ChangeLoopDevice((NAudio.CoreAudioApi.MMDevice)outputComboBox.SelectedItem);
+            NAudioHandler.ChangeLoopDevice((MMDevice)outputComboBox.SelectedItem);
         }
 
         private void micGainBar_ValueChanged(object sender, EventArgs e)
