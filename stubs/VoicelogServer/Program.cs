@@ -24,11 +24,13 @@ app.Use(async (context, next) =>
 });
 app.Lifetime.ApplicationStarted.Register(() => Console.WriteLine("Listening on " + string.Join(" ", app.Urls)));
 
-User? SignedIn(HttpContext context)
+string Key(HttpContext context)
 {
     string header = context.Request.Headers.Authorization.ToString();
-    return header.StartsWith("Bearer ") && keys.TryGetValue(header.Substring(7), out var user) ? user : null;
+    return header.StartsWith("Bearer ") ? header.Substring(7) : "";
 }
+
+User? SignedIn(HttpContext context) => keys.TryGetValue(Key(context), out var user) ? user : null;
 
 // Finds the signed-in user's recording, or the result that refuses the call.
 IResult? FindRecording(HttpContext context, int recordingId, out Recording recording)
@@ -54,7 +56,7 @@ app.MapGet("/api/_check", (HttpContext context) =>
     SignedIn(context) == null ? Results.Unauthorized() : Results.Json(new { status = true }));
 
 app.MapGet("/api/logout", (HttpContext context) =>
-    SignedIn(context) == null ? Results.Unauthorized() : Results.Json(new { status = keys.TryRemove(context.Request.Headers.Authorization.ToString().Substring(7), out _) }));
+    keys.TryRemove(Key(context), out _) ? Results.Json(new { status = true }) : Results.Unauthorized());
 
 app.MapPost("/api/recognize/start", (HttpContext context, StartBody body) =>
 {
@@ -87,30 +89,22 @@ app.MapPost("/api/recognize/async/{recordingId:int}", async (HttpContext context
     return Results.Json(new { status = true });
 });
 
-app.MapPost("/api/recognize/pause", (HttpContext context, PauseBody body) =>
+// Pauses or resumes the signed-in user's recording; a pause needs a known pausedType.
+IResult SetPaused(HttpContext context, PauseBody body, bool paused)
 {
     IResult? refused = FindRecording(context, body.RecordingId, out Recording recording);
     if (refused != null) return refused;
-    if (body.PausedType < 1 || body.PausedType > 3) return Results.BadRequest();
+    if (paused && (body.PausedType < 1 || body.PausedType > 3)) return Results.BadRequest();
     lock (recording)
     {
-        if (recording.Paused) return Results.Conflict();
-        recording.Paused = true;
+        if (recording.Paused == paused) return Results.Conflict();
+        recording.Paused = paused;
     }
     return Results.Json(new { status = true });
-});
+}
 
-app.MapPost("/api/recognize/resume", (HttpContext context, PauseBody body) =>
-{
-    IResult? refused = FindRecording(context, body.RecordingId, out Recording recording);
-    if (refused != null) return refused;
-    lock (recording)
-    {
-        if (!recording.Paused) return Results.Conflict();
-        recording.Paused = false;
-    }
-    return Results.Json(new { status = true });
-});
+app.MapPost("/api/recognize/pause", (HttpContext context, PauseBody body) => SetPaused(context, body, true));
+app.MapPost("/api/recognize/resume", (HttpContext context, PauseBody body) => SetPaused(context, body, false));
 
 app.Run();
 

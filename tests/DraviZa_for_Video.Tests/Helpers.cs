@@ -86,11 +86,15 @@ namespace DraviZa_for_Video.Tests
             var started = new ManualResetEventSlim();
             process.OutputDataReceived += (s, e) =>
             {
+                if (e.Data == null)
+                {
+                    return;
+                }
                 lock (log)
                 {
                     log.Add(e.Data);
                 }
-                if (e.Data != null && e.Data.StartsWith("Listening"))
+                if (e.Data.StartsWith("Listening"))
                 {
                     started.Set();
                 }
