@@ -114,17 +114,17 @@ namespace CalleVex
             webrequest.ContentType = "application/json";
             webrequest.Method = "POST";
 
-            // The body must be written and its stream closed before GetResponse is called, so the
-            // using block ends before the try.
-            using (var streamWriter = new StreamWriter(webrequest.GetRequestStream()))
-            {
-                var serializer = new JavaScriptSerializer();
-                string json = serializer.Serialize(new { email = _email, password = _password });
-                streamWriter.Write(json);
-            }
-
             try
             {
+                // The body must be written and its stream closed before GetResponse is called, so the
+                // using block ends first. Opening the stream connects, so it is inside the try.
+                using (var streamWriter = new StreamWriter(webrequest.GetRequestStream()))
+                {
+                    var serializer = new JavaScriptSerializer();
+                    string json = serializer.Serialize(new { email = _email, password = _password });
+                    streamWriter.Write(json);
+                }
+
                 // A non-success HTTP status makes GetResponse throw, so every failure, including a
                 // missing field in the JSON, ends up as a false result.
                 HttpWebResponse webresponse = (HttpWebResponse)webrequest.GetResponse();
@@ -209,15 +209,15 @@ namespace CalleVex
             webrequest.Method = "POST";
             webrequest.Headers.Add("Authorization:Bearer " + _apikey);
 
-            using (var streamWriter = new StreamWriter(webrequest.GetRequestStream()))
-            {
-                var serializer = new JavaScriptSerializer();
-                string json = serializer.Serialize(new { dt = unixNow() });
-                streamWriter.Write(json);
-            }
-
             try
             {
+                using (var streamWriter = new StreamWriter(webrequest.GetRequestStream()))
+                {
+                    var serializer = new JavaScriptSerializer();
+                    string json = serializer.Serialize(new { dt = unixNow() });
+                    streamWriter.Write(json);
+                }
+
                 HttpWebResponse webresponse = (HttpWebResponse)webrequest.GetResponse();
                 var response = DynamicJson.Parse(new StreamReader(webresponse.GetResponseStream()).ReadToEnd());
                 // Later uploads, pause and resume send this id, so it must be set by a successful
@@ -269,21 +269,21 @@ namespace CalleVex
             webrequest.ContentType = "application/json";
             webrequest.Method = "POST";
 
-            using (var streamWriter = new StreamWriter(webrequest.GetRequestStream()))
-            {
-
-                var serializer = new JavaScriptSerializer();
-                string json = serializer.Serialize(new
-                {
-                    recordingId = _recordingId,
-                    pausedType = (int)type,
-                    dt = unixNow(),
-                });
-
-                streamWriter.Write(json);
-            }
             try
             {
+                using (var streamWriter = new StreamWriter(webrequest.GetRequestStream()))
+                {
+
+                    var serializer = new JavaScriptSerializer();
+                    string json = serializer.Serialize(new
+                    {
+                        recordingId = _recordingId,
+                        pausedType = (int)type,
+                        dt = unixNow(),
+                    });
+
+                    streamWriter.Write(json);
+                }
                 HttpWebResponse webresponse = (HttpWebResponse)webrequest.GetResponse();
                 // Closing the unread response frees its connection for the next call.
                 webresponse.Close();
@@ -307,20 +307,20 @@ namespace CalleVex
             webrequest.ContentType = "application/json";
             webrequest.Method = "POST";
 
-            using (var streamWriter = new StreamWriter(webrequest.GetRequestStream()))
-            {
-
-                var serializer = new JavaScriptSerializer();
-                string json = serializer.Serialize(new
-                {
-                    recordingId = _recordingId,
-                    dt = unixNow(),
-                });
-
-                streamWriter.Write(json);
-            }
             try
             {
+                using (var streamWriter = new StreamWriter(webrequest.GetRequestStream()))
+                {
+
+                    var serializer = new JavaScriptSerializer();
+                    string json = serializer.Serialize(new
+                    {
+                        recordingId = _recordingId,
+                        dt = unixNow(),
+                    });
+
+                    streamWriter.Write(json);
+                }
                 HttpWebResponse webresponse = (HttpWebResponse)webrequest.GetResponse();
                 // Closing the unread response frees its connection for the next call.
                 webresponse.Close();

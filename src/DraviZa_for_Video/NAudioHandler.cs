@@ -109,6 +109,9 @@ namespace DraviZa_for_Video
                 // callback is writing to it.
                 lock (micWriterLock)
                 {
+                    // StopRecording may have ended the recording while this callback waited here.
+                    if (!_isRecording)
+                    { return; }
                     micWriter.WriteSamples(sArray, 0, a.BytesRecorded / (micCapture.WaveFormat.BitsPerSample / 8));        //Encode(用waveFileに書き込み)
                 }
             };
@@ -149,6 +152,9 @@ namespace DraviZa_for_Video
                 }
                 lock (loopWriterLock)
                 {
+                    // StopRecording may have ended the recording while this callback waited here.
+                    if (!_isRecording)
+                    { return; }
                     loopWriter.WriteSamples(sArray, 0, a.BytesRecorded / (loopCapture.WaveFormat.BitsPerSample / 8));                 //Encode(用waveFileに書き込み)
                 }
             };

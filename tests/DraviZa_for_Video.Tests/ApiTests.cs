@@ -74,5 +74,16 @@ namespace DraviZa_for_Video.Tests
             Assert.True(API.Pause(0, 0));
             Assert.False(API.Pause(0, 0));
         }
+
+        [Fact]
+        public void UnreachableServerGivesFalse()
+        {
+            // Nothing listens on port 1, so each request fails to connect.
+            Properties.Settings.Default["apiurl"] = "http://127.0.0.1:1/";
+            Assert.False(API.login("aiko@example.com", "aiko-pass"));
+            Assert.False(API.recordStart(0, 0));
+            Assert.False(API.Pause(0, 0));
+            Assert.False(API.Resume(0, 0));
+        }
     }
 }
