@@ -232,10 +232,10 @@ namespace DraviZa_for_Video
                 }
             }
 
-            string tmp = recordingName;
+            string finishedRecordingName = recordingName;
             if (nextRecordingName != null) { recordingName = nextRecordingName;}
 
-            return tmp;
+            return finishedRecordingName;
         }
         public static void Cleanup()
         {
@@ -288,14 +288,14 @@ namespace DraviZa_for_Video
                 }
             }
             //mixedAudio作成
-            using (var reader = new AudioFileReader(_recordingName + micFileSuffix))
-            using (var mReader = new AudioFileReader(_recordingName + loopFileSuffix))
+            using (var micReader = new AudioFileReader(_recordingName + micFileSuffix))
+            using (var loopReader = new AudioFileReader(_recordingName + loopFileSuffix))
             {
-                var micMono = reader.ToSampleProvider();
+                var micMono = micReader.ToSampleProvider();
                 // Stereo is averaged at half weight per channel so the mono sum cannot exceed full
                 // scale.
-                if (reader.WaveFormat.Channels == 2)                //stereoだったら、monoに変換。
-                { micMono = reader.ToMono(0.5F, 0.5F); }
+                if (micReader.WaveFormat.Channels == 2)                //stereoだったら、monoに変換。
+                { micMono = micReader.ToMono(0.5F, 0.5F); }
 
                 var micWave = micMono.ToWaveProvider();
                 // Both inputs are brought to 44100 Hz because the mixer requires every input to
@@ -303,15 +303,15 @@ namespace DraviZa_for_Video
                 if (micMono.WaveFormat.SampleRate != outputFormat.SampleRate)   //outputFormatのサンプルレートに合わせてリサンプル
                 { micWave = new MediaFoundationResampler(micMono.ToWaveProvider(), outputFormat.SampleRate); }
 
-                var mMono = mReader.ToSampleProvider();
-                if (mReader.WaveFormat.Channels == 2)
-                { mMono = mReader.ToMono(0.5F, 0.5F); }
-                var mWave = mMono.ToWaveProvider();
-                if (mMono.WaveFormat.SampleRate != outputFormat.SampleRate)
-                { mWave = new MediaFoundationResampler(mMono.ToWaveProvider(), outputFormat.SampleRate); }
+                var loopMono = loopReader.ToSampleProvider();
+                if (loopReader.WaveFormat.Channels == 2)
+                { loopMono = loopReader.ToMono(0.5F, 0.5F); }
+                var loopWave = loopMono.ToWaveProvider();
+                if (loopMono.WaveFormat.SampleRate != outputFormat.SampleRate)
+                { loopWave = new MediaFoundationResampler(loopMono.ToWaveProvider(), outputFormat.SampleRate); }
                 // The mixer sums the tracks without scaling, so loud mic and system sound together
                 // can exceed full scale.
-                var mixer = new MixingSampleProvider(new[] { micWave.ToSampleProvider(), mWave.ToSampleProvider() });
+                var mixer = new MixingSampleProvider(new[] { micWave.ToSampleProvider(), loopWave.ToSampleProvider() });
 
                 using (var encoder = new MediaFoundationEncoder(MediaFoundationEncoder.SelectMediaType(AudioSubtypes.MFAudioFormat_AAC, mixer.WaveFormat, finalBitrate)))
                 { encoder.Encode(_recordingName + mixFileSuffix, mixer.ToWaveProvider()); }
