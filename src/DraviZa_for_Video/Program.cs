@@ -8,8 +8,8 @@ namespace DraviZa_for_Video
         [STAThread]
         static void Main()
         {
-            System.Windows.Forms.Application.EnableVisualStyles();
-            System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
             Application.Run(new MainForm());
             // Runs only after the main form closes and the message loop ends.
             Log("End");
